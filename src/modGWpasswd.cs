@@ -377,10 +377,9 @@ namespace gwpasswd
 			bool result;
 			try
 			{
-			    // The ProgID must be registered; if it is not, t is null, CreateInstance throws,
-			    // and false is returned with gSystem unset.
-			    Type t = Type.GetTypeFromProgID("NovellGroupWareAdmin");
-				modGWpasswd.gSystem = (AdminTypeLibrary.System) Activator.CreateInstance(t);
+			    // The ProgID must be registered; if nothing is, CreateObject throws, and false is
+			    // returned with gSystem unset.
+			    modGWpasswd.gSystem = (AdminTypeLibrary.System) Interaction.CreateObject("NovellGroupWareAdmin");
 			    // Connect opens the domain database at this path; Main checks the boolean before
 			    // any gSystem.Users access.
 			    modGWpasswd.gSystem.Connect(DomainPath);	
