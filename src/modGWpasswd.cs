@@ -45,7 +45,6 @@ namespace gwpasswd
 			catch (Exception ex)
 			{
                 ProjectData.SetProjectError(ex);
-				Exception ex2 = ex;
 				modGWpasswd.Help();
                 ProjectData.ClearProjectError();
 				return;
@@ -177,7 +176,7 @@ namespace gwpasswd
 								{
 									return Params;
 								}
-								Params.DomainPath = CmdArgs[i + 1].ToString();
+								Params.DomainPath = CmdArgs[i + 1];
 								i += 2;
 								break;
 
@@ -189,7 +188,7 @@ namespace gwpasswd
 										{
 											return Params;
 										}
-										Params.User = CmdArgs[i + 1].ToString();
+										Params.User = CmdArgs[i + 1];
 										// One leading dot is dropped, so ".uid.ou.o" and
 										// "uid.ou.o" are treated the same; only the first dot is
 										// removed.
@@ -211,7 +210,7 @@ namespace gwpasswd
 												i++;
 												break;
 											}
-											Params.Password = CmdArgs[i + 1].ToString();
+											Params.Password = CmdArgs[i + 1];
 											i += 2;
 											break;
 
@@ -231,7 +230,7 @@ namespace gwpasswd
 														// mode.
 														if (i < CmdArgs.Length - 1)
 														{
-															Params.Mode = CmdArgs[i + 1].ToString().ToUpper();
+															Params.Mode = CmdArgs[i + 1].ToUpper();
 															i += 2;
 														}
 														else
@@ -281,9 +280,8 @@ namespace gwpasswd
 					catch (Exception ex)
 					{
 						ProjectData.SetProjectError(ex);
-						Exception ex2 = ex;
 						modGWpasswd.vOut("ERROR: Invalid Command Line Arguments");
-						modGWpasswd.vOut(ex2.Message);
+						modGWpasswd.vOut(ex.Message);
 						ProjectData.ClearProjectError();
 					}
 				}
@@ -298,7 +296,6 @@ namespace gwpasswd
 
 		{
 			AdminTypeLibrary.User Usr = null;
-            bool result;
 			try
 			{
 				// ItemByDN failing or the password being rejected both land in the catch, which
@@ -313,16 +310,13 @@ namespace gwpasswd
 			catch (Exception ex)
 			{
                 ProjectData.SetProjectError(ex);
-				Exception e = ex;
-				modGWpasswd.vOut(e.Message);
-				result = false;
+				modGWpasswd.vOut(ex.Message);
                 ProjectData.ClearProjectError();
-                return result;
+                return false;
 			}
 
 
-            result = true;
-            return result;
+            return true;
 		}
 		
 		//	Takes the Params Structure and sets the password using GroupWise Object ID
@@ -338,7 +332,6 @@ namespace gwpasswd
 
             Match m;
 
-			bool result;
 			m = rgex.Match(Params.User);
 			
 			try
@@ -359,22 +352,18 @@ namespace gwpasswd
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception e = ex;
-				vOut(e.Message);
-				result = false;
+				vOut(ex.Message);
 				ProjectData.ClearProjectError();
-				return result;
+				return false;
 			}
 
-		    result = true;
-			return result;
+			return true;
 		}
 		
 		
 		//	Connects to a GroupWise Domain
 		public static bool ConnectToDomain(string DomainPath)
 		{
-			bool result;
 			try
 			{
 			    // The ProgID must be registered; if nothing is, CreateObject throws, and false is
@@ -383,19 +372,16 @@ namespace gwpasswd
 			    // Connect opens the domain database at this path; Main checks the boolean before
 			    // any gSystem.Users access.
 			    modGWpasswd.gSystem.Connect(DomainPath);	
-			    result = true;
 			}
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				Exception e = ex;
-				vOut(e.Message);
-				result = false;
+				vOut(ex.Message);
 				ProjectData.ClearProjectError();
-				return result;
+				return false;
 			}
 
-			return result;
+			return true;
 		}
 		
 		//	Help Function
