@@ -324,7 +324,7 @@ namespace gwpasswd
 		public static bool SetPwdGW(modGWpasswd.ParamStruct Params)
 		
 		{
-			AdminTypeLibrary.User mus = null;
+			AdminTypeLibrary.User Usr = null;
 			// Greedy \S+ groups split on the last two dots, so "a.b.c.d" gives GWID "a.b", post
 			// office "c" and domain "d". Whitespace elsewhere is allowed because Match is not
 			// anchored.
@@ -338,9 +338,9 @@ namespace gwpasswd
 			{
 				if (m.Success)
 				{
-					mus = ((AdminTypeLibrary.DIADUsers)gSystem.Users).Item(m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Value);
-					vOut("Full Name: " + mus.GivenName + " " + mus.Surname, Params.Verbose);
-					mus.SetPassword(Params.Password, Type.Missing, Type.Missing);
+					Usr = ((AdminTypeLibrary.DIADUsers)gSystem.Users).Item(m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Value);
+					vOut("Full Name: " + Usr.GivenName + " " + Usr.Surname, Params.Verbose);
+					Usr.SetPassword(Params.Password, Type.Missing, Type.Missing);
 				}
 				else
 				{
