@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System;
 using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.VisualBasic;
-using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using AdminTypeLibrary;
 
@@ -27,8 +26,7 @@ namespace gwpasswd
 		/// </summary>
 		[STAThread]
 		public static void Main(string[] CmdArgs)
-		
-			 {
+		{
 			modGWpasswd.ParamStruct Params;
 			vOut("\r\n" + FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).ProductName + " " + FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileMajorPart + "." + FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileMinorPart + "\r\n");
 			try
